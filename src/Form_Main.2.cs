@@ -103,10 +103,10 @@ namespace ALCSTKIT
         /// <param name="strDat"></param>
         private void wr_err_dat(string strDat)
         {
-            string strPath = Application.StartupPath + "\\Err\\ErrDat.csv";
-            if (!System.IO.Directory.Exists(Application.StartupPath + "\\Err"))
+            string strPath = Path.Combine(Application.StartupPath, "Err", "ErrDat.csv");
+            if (!System.IO.Directory.Exists(Path.Combine(Application.StartupPath, "Err")))
             {
-                System.IO.Directory.CreateDirectory(Application.StartupPath + "\\Err");
+                System.IO.Directory.CreateDirectory(Path.Combine(Application.StartupPath, "Err"));
             }
             StreamWriter sw = new StreamWriter(new FileStream(strPath, FileMode.Append), System.Text.Encoding.Default);
             sw.WriteLine(strDat);
@@ -809,7 +809,7 @@ namespace ALCSTKIT
                     }
                     catch (SQLiteException e1)
                     {
-                        if (e1.ErrorCode == SQLiteErrorCode.Constraint)
+                        if (e1.ErrorCode == (int)SQLiteErrorCode.Constraint)
                         {
                             // 主キーが被ってる。DeleteのつもりだったがUpdate扱いになった事を示す。
                             tran.Rollback();

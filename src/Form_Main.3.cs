@@ -203,9 +203,9 @@ namespace ALCSTKIT
 		{
 			gDbNm = DBFNAME;
 			gDbPass = "Data Source = ";
-			gDbPass += Application.StartupPath +@"\";
+			gDbPass += Application.StartupPath + Path.DirectorySeparatorChar;
 			gDbPass += gDbNm;
-			if (!File.Exists(Application.StartupPath + @"\" + gDbNm))
+			if (!File.Exists(Path.Combine(Application.StartupPath, gDbNm)))
 			{
 				MessageBox.Show("データベースファイル：" + gDbNm + "'が存在しません。\r\n"+
 								"アプリケーションを終了します。", "警　告",
@@ -278,11 +278,11 @@ namespace ALCSTKIT
 			//保存情報配列⇒保存用シートエリア内容書込み⇒シリアライズ処理⇒ファイル書込み
 			XmlSerializer serializer = new XmlSerializer(typeof(Settings));
 			FileStream fs;
-			if (!File.Exists(Application.StartupPath + @"\setting.cnf"))
-			{	fs = new FileStream(Application.StartupPath + @"\setting.cnf", FileMode.Create);
+			if (!File.Exists(Path.Combine(Application.StartupPath, "setting.cnf")))
+			{	fs = new FileStream(Path.Combine(Application.StartupPath, "setting.cnf"), FileMode.Create);
 			}
 			else
-			{	fs = new FileStream(Application.StartupPath + @"\setting.cnf", FileMode.Truncate);
+			{	fs = new FileStream(Path.Combine(Application.StartupPath, "setting.cnf"), FileMode.Truncate);
 			}
 			serializer.Serialize(fs,appConfig);		// シリアライズおよびファイルの書込み
 			fs.Close();
@@ -348,7 +348,7 @@ namespace ALCSTKIT
 				{	tmp_file = Path.GetFileName(fdlg.FileName);
 
 					//img配下へファイルをコピーする
-					File.Copy(fdlg.FileName, Application.StartupPath + @"\img\" + tmp_file , true);
+					File.Copy(fdlg.FileName, Path.Combine(Application.StartupPath, "img", tmp_file) , true);
 					//ファイル名等を更新する
 					this.dgvUser.CurrentCell = this.dgvUser["画像名", this.dgvUser.CurrentCellAddress.Y];
 					this.dgvUser.CurrentCell.Value = tmp_file;
@@ -883,11 +883,11 @@ namespace ALCSTKIT
 			{
 				XmlSerializer serializer = new XmlSerializer(typeof(Settings));
 				FileStream fs;
-				if (!File.Exists(Application.StartupPath + @"\setting.cnf"))
-				{ fs = new FileStream(Application.StartupPath + @"\setting.cnf", FileMode.Create);
+				if (!File.Exists(Path.Combine(Application.StartupPath, "setting.cnf")))
+				{ fs = new FileStream(Path.Combine(Application.StartupPath, "setting.cnf"), FileMode.Create);
 				}
 				else
-				{ fs = new FileStream(Application.StartupPath + @"\setting.cnf", FileMode.Truncate);
+				{ fs = new FileStream(Path.Combine(Application.StartupPath, "setting.cnf"), FileMode.Truncate);
 				}
 				serializer.Serialize(fs, appConfig);		// シリアライズおよびファイルの書込み
 				fs.Close();

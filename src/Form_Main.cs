@@ -417,7 +417,7 @@ namespace ALCSTKIT
 
 			if(appConfig.Log == "1")
 			{
-				sw_cal = File.AppendText(@".\log\cal.log");
+				sw_cal = File.AppendText(Path.Combine(".", "log", "cal.log"));
 				try
 				{
 					DateTime dtmDate = DateTime.Now;
