@@ -99,7 +99,12 @@ namespace ALCSTKIT
 
 		private void Form_Main_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			pflgAppEnd = true;
+			if (!pflgAppEnd)
+			{	//測定受付ループを抜けてから閉じ直す（msr_wait_loop の最後）
+				pflgAppEnd = true;
+				e.Cancel = true;
+				return;
+			}
 			serialport_dispose();
 		}
 	#endregion
@@ -238,6 +243,7 @@ namespace ALCSTKIT
 				}
 				lblMsg.Text = "ＩＤカードをかざして下さい。";
 			}
+			this.Close();	//終了指示（FormClosing で取り消した閉じる操作）
 		}
 
 		//キャリブレーション判定OKの保持時間
