@@ -134,6 +134,21 @@ public class App
 		return (T)Field(name).GetValue(Form);
 	}
 
+	// Form_Main の private メソッドを UI スレッドで呼ぶ
+	public object Call(string method, params object[] args)
+	{
+		MethodInfo m = typeof(Form_Main).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance);
+		return Ui(() => m.Invoke(Form, args));
+	}
+
+	// カードをかざして測定し、測定モードを抜けるまで待つ
+	public void Measure(Device dev, string card)
+	{
+		dev.Send(card);
+		Assert.True(Wait(() => (bool)this["pflgInMsrMode"]), "測定が始まらない");
+		Assert.True(Wait(() => !(bool)this["pflgInMsrMode"], 90), "測定が終わらない");
+	}
+
 	// ボタンなどのハンドラを UI スレッドで呼ぶ（戻りを待たない）
 	public void Click(string handler)
 	{
