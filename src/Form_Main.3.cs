@@ -703,8 +703,23 @@ namespace ALCSTKIT
 		#region							//プレビューの内容を作るイベント
 		void printIdCard_PrintPage(object sender, PrintPageEventArgs ev)
 		{
-
-
+			//選択行のIDカード（85.6mm×54mm）
+			DataGridViewRow row = this.dgvUser.Rows[Math.Max(this.dgvUser.CurrentCellAddress.Y, 0)];
+			Font fnt = new Font("ＭＳ　Ｐゴシック", 11);
+			ev.Graphics.DrawRectangle(Pens.Black, 40, 40, 337, 213);
+			ev.Graphics.DrawString("社員番号 ： " + row.Cells["社員番号"].Value, fnt, Brushes.Black, 50, 60);
+			ev.Graphics.DrawString("氏名 ： " + row.Cells["氏名"].Value, new Font("ＭＳ　Ｐゴシック", 14), Brushes.Black, 50, 100);
+			ev.Graphics.DrawString("部門 ： " + row.Cells["部門"].Value, fnt, Brushes.Black, 50, 150);
+			ev.Graphics.DrawString("ID ： " + row.Cells["ID"].Value, fnt, Brushes.Black, 50, 190);
+			string img = Convert.ToString(row.Cells["画像名"].Value);
+			if (img != "" && File.Exists(Path.Combine(Application.StartupPath, "img", img)))
+			{
+				using (Image pic = Image.FromFile(Path.Combine(Application.StartupPath, "img", img)))
+				{
+					ev.Graphics.DrawImage(pic, 270, 60, 96, 120);
+				}
+			}
+			ev.HasMorePages = false;
 		}
 
 		#endregion				
