@@ -98,6 +98,17 @@ public class App
 				err = e;
 			}
 			app.Post(app.Form.Close);
+			for (int i = 0; i < 20 && !app.Form.IsDisposed; i++)
+			{	//閉じられないまま残ったメッセージボックスを閉じる
+				Thread.Sleep(500);
+				try
+				{
+					app.Post(() => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close()));
+				}
+				catch (InvalidOperationException)
+				{
+				}
+			}
 		});
 		th.IsBackground = true;
 		app.Form.Shown += (s, e) => th.Start();

@@ -42,7 +42,7 @@ public class UserMasterTests
 	[Fact]
 	public void EditingWithoutAdministratorSavesNewUser()
 	{
-		dev.Reset();
+		dev.Reset("1,山田太郎,04A1B2C3,0,0");
 		App.Run(app =>
 		{
 			OpenTabAndEdit(app);
@@ -50,7 +50,7 @@ public class UserMasterTests
 			AddRow(app, "10", "佐藤一郎", "0A0B0C0D", "０");
 			EndEdit(app);
 			Assert.Equal("編集", EditText(app));
-			Assert.Equal(new[] { "10", "佐藤一郎", "0", "0" }, Device.Sql("SELECT No, Nm, DelFlg, OfficeCd FROM mUsr").Single());
+			Assert.Equal(new[] { "10", "佐藤一郎", "0", "0" }, Device.Sql("SELECT No, Nm, DelFlg, OfficeCd FROM mUsr WHERE Id = '0A0B0C0D'").Single());
 		});
 	}
 
@@ -63,8 +63,9 @@ public class UserMasterTests
 			OpenTabAndEdit(app);
 			Assert.True(app.Wait(() => EditText(app) == "編集終了"));
 			AddRow(app, "2", "鈴木花子", "04A1B2C3");
-			EndEdit(app);
-			Assert.Contains("IDが重複しています。", app.Messages);
+			app.Click("btnEdit_Click");
+			Assert.Equal("IDが重複しています。", app.WaitMessage());
+
 			Assert.Equal(new[] { "山田太郎" }, Device.Sql("SELECT Nm FROM mUsr").Single());
 		});
 	}
@@ -72,7 +73,7 @@ public class UserMasterTests
 	[Fact]
 	public void EmptyNameStopsTheSave()
 	{
-		dev.Reset();
+		dev.Reset("1,山田太郎,04A1B2C3,0,0");
 		App.Run(app =>
 		{
 			OpenTabAndEdit(app);
@@ -81,7 +82,7 @@ public class UserMasterTests
 			EndEdit(app);
 			Assert.StartsWith("氏名を入力して下さい。", app.Messages.Single());
 			Assert.Equal("編集終了", EditText(app));
-			Assert.Empty(Device.Sql("SELECT * FROM mUsr"));
+			Assert.Single(Device.Sql("SELECT * FROM mUsr"));
 		});
 	}
 
@@ -107,7 +108,7 @@ public class UserMasterTests
 	[Fact]
 	public void IdReadPutsTheCardUidIntoTheRow()
 	{
-		dev.Reset("1,山田太郎,04A1B2C3,0,0");
+		dev.Reset("1,山田太郎,04A1B2C3,0,0", "2,鈴木花子,04D4E5F6,0,0");
 		App.Run(app =>
 		{
 			OpenTabAndEdit(app);
