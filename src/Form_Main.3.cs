@@ -172,7 +172,7 @@ namespace ALCSTKIT
 						}
 
 						sw.Close();
-						con.Close();
+						con.Dispose();
 					}
 					catch (Exception ex)
 					{
