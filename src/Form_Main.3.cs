@@ -711,10 +711,10 @@ namespace ALCSTKIT
 			ev.Graphics.DrawString("氏名 ： " + row.Cells["氏名"].Value, new Font("ＭＳ　Ｐゴシック", 14), Brushes.Black, 50, 100);
 			ev.Graphics.DrawString("部門 ： " + row.Cells["部門"].Value, fnt, Brushes.Black, 50, 150);
 			ev.Graphics.DrawString("ID ： " + row.Cells["ID"].Value, fnt, Brushes.Black, 50, 190);
-			string img = Convert.ToString(row.Cells["画像名"].Value);
-			if (img != "" && File.Exists(Path.Combine(Application.StartupPath, "img", img)))
+			string img = Path.Combine(Application.StartupPath, "img", Convert.ToString(row.Cells["画像名"].Value));
+			if (File.Exists(img))
 			{
-				using (Image pic = Image.FromFile(Path.Combine(Application.StartupPath, "img", img)))
+				using (Image pic = Image.FromFile(img))
 				{
 					ev.Graphics.DrawImage(pic, 270, 60, 96, 120);
 				}

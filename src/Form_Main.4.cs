@@ -167,11 +167,7 @@ namespace ALCSTKIT
 				picUsr.ImageLocation = (img == "") ? null : Path.Combine(Application.StartupPath, "img", img);
 				lblUsrNm.Text = psNm;
 
-				byte[] buf = get_one_blk_dat(0);
-				pbytIdVer = buf[0];
-				pbytIdMaxBlock = buf[1];
-				pbytIdDatWrIdx = buf[2];
-				pbytIdMsrMode = buf[3];
+				rd_id_blk0();
 
 				flgProcMode = new int[] { 0, 1, 3 }[cmbProcMode.SelectedIndex];
 				if (flgProcMode == 1)
@@ -315,6 +311,16 @@ namespace ALCSTKIT
 			return uid;
 		}
 
+		//ブロック0（版, 最終レコード, 次のレコード, 測定モード）の読込
+		private void rd_id_blk0()
+		{
+			byte[] buf = get_one_blk_dat(0);
+			pbytIdVer = buf[0];
+			pbytIdMaxBlock = buf[1];
+			pbytIdDatWrIdx = buf[2];
+			pbytIdMsrMode = buf[3];
+		}
+
 		//IDカードの1ブロック（4バイト）読込　読めない場合は FF FF FF FF
 		private byte[] get_one_blk_dat(byte blk)
 		{
@@ -344,11 +350,7 @@ namespace ALCSTKIT
 			}
 			psNm = read_mUsr_Nm(psId);
 
-			byte[] buf = get_one_blk_dat(0);
-			pbytIdVer = buf[0];
-			pbytIdMaxBlock = buf[1];
-			pbytIdDatWrIdx = buf[2];
-			pbytIdMsrMode = buf[3];
+			rd_id_blk0();
 
 			pbytIdDatCount = 0;
 			flgGPSDatOK = false;
