@@ -815,6 +815,7 @@ namespace ALCSTKIT
                             tran.Rollback();
                             ds = dsTemp.Copy();
                             dgvUser.DataSource = ds;
+                            dgvUser.DataMember = "mUsr";
                             MessageBox.Show("IDが重複しています。", "警　告", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }
                         else
@@ -822,6 +823,7 @@ namespace ALCSTKIT
                             tran.Rollback();
                             ds = dsTemp.Copy();
                             dgvUser.DataSource = ds;
+                            dgvUser.DataMember = "mUsr";
                             MessageBox.Show("更新処理でエラーが発生しました。\r\n" + e1.Message, "警　告", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }
                     }

@@ -257,6 +257,22 @@ namespace ALCSTKIT
 		{
 			dspRsltView();
 		}
+
+		/// <summary>
+		/// Mono の DataGridView は新しい行の追加（AddNew）で行を二重に確定・表示するため、Mono では新しい行を使わず、
+		/// 編集中と行がない時（[編集] が先頭行を選ぶ）は表の最後に空行を１行置いて新しい行の代わりにする。
+		/// 編集終了で読取専用に戻る時は保存の前に除く（Windows では何もしない）
+		/// </summary>
+		private void dgvUser_NewRowOnMono(object sender, EventArgs e)
+		{
+			if (Type.GetType("Mono.Runtime") == null) return;
+			dgvUser.AllowUserToAddRows = false;
+			DataTable tbl = ds.Tables["mUsr"];
+			DataRow last = tbl.Rows.Count > 0 ? tbl.Rows[tbl.Rows.Count - 1] : null;
+			bool blank = last != null && last.RowState == DataRowState.Added && Array.TrueForAll(last.ItemArray, v => v == DBNull.Value);
+			if (blank && sender == dgvUser && dgvUser.ReadOnly) last.Delete();
+			else if (!blank && (!dgvUser.ReadOnly || tbl.Rows.Count == 0)) tbl.Rows.Add(tbl.NewRow());
+		}
 	#endregion
 
 	#region	PALCKIT（IDカード）

@@ -224,6 +224,7 @@ namespace ALCSTKIT
 			this.btnEdit.Name = "btnEdit";
 			this.btnEdit.Size = new System.Drawing.Size(100, 30);
 			this.btnEdit.Text = "編集";
+			this.btnEdit.Click += new System.EventHandler(this.dgvUser_NewRowOnMono);
 			this.btnEdit.Click += new System.EventHandler(this.btnEdit_Click);
 			this.btnIDRead.Location = new System.Drawing.Point(120, 40);
 			this.btnIDRead.Name = "btnIDRead";
@@ -275,6 +276,9 @@ namespace ALCSTKIT
 			this.dgvUser.Name = "dgvUser";
 			this.dgvUser.ReadOnly = true;
 			this.dgvUser.Size = new System.Drawing.Size(960, 520);
+			this.dgvUser.DataBindingComplete += new System.Windows.Forms.DataGridViewBindingCompleteEventHandler(this.dgvUser_NewRowOnMono);
+			this.dgvUser.ReadOnlyChanged += new System.EventHandler(this.dgvUser_NewRowOnMono);
+			this.dgvUser.CellValueChanged += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgvUser_NewRowOnMono);
 			this.printIdCard.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(this.printIdCard_PrintPage);
 			this.printResultOne.PrintPage += new System.Drawing.Printing.PrintPageEventHandler(this.printResultOne_PrintPage);
 			//

@@ -160,11 +160,11 @@ public class App
 		Assert.True(Wait(() => !(bool)this["pflgInMsrMode"], 90), "測定が終わらない");
 	}
 
-	// ボタンなどのハンドラを UI スレッドで呼ぶ（戻りを待たない）
+	// ハンドラ btnXxx_Click のボタン btnXxx を押す（戻りを待たない）
 	public void Click(string handler)
 	{
-		MethodInfo m = typeof(Form_Main).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
-		Post(() => m.Invoke(Form, new object[] { Form, EventArgs.Empty }));
+		Button b = Control<Button>(handler.Replace("_Click", ""));
+		Post(() => b.PerformClick());
 	}
 
 	public bool Wait(Func<bool> cond, int sec = 60)

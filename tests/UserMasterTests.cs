@@ -27,9 +27,20 @@ public class UserMasterTests
 		app.Click("btnEdit_Click");
 	}
 
+	// 利用者と同じく最後の行（新しい行）のセルに入力する
 	static void AddRow(App app, string no, string nm, string id, string del = "0")
 	{
-		app.Ui(() => ((DataSet)app["ds"]).Tables["mUsr"].Rows.Add(no, nm, "ﾖﾐ", "営業", "", "", "", "", id, del, "", "", "0", "0"));
+		app.Ui(() =>
+		{
+			DataGridView g = app.Control<DataGridView>("dgvUser");
+			int r = g.RowCount - 1;
+			string[] v = { no, nm, "ﾖﾐ", "営業", "", "", "", "", id, del };
+			for (int c = 0; c < v.Length; c++)
+			{
+				g[c, r].Value = v[c];
+			}
+			return 0;
+		});
 	}
 
 	// [編集終了] を押し、編集が終わるかメッセージが出るまで待つ
@@ -65,7 +76,7 @@ public class UserMasterTests
 			AddRow(app, "2", "鈴木花子", "04A1B2C3");
 			app.Click("btnEdit_Click");
 			Assert.Equal("IDが重複しています。", app.WaitMessage());
-
+			Assert.True(app.Wait(() => app.Ui(() => app.Control<DataGridView>("dgvUser").Columns.Contains("氏名")), 10), "表が表示されない");
 			Assert.Equal(new[] { "山田太郎" }, Device.Sql("SELECT Nm FROM mUsr").Single());
 		});
 	}
@@ -143,9 +154,9 @@ public class UserMasterTests
 		dev.Reset("1,山田太郎,04A1B2C3,0,0", "2,退職者,04D4E5F6,1,0");
 		App.Run(app =>
 		{
-			Assert.Equal(1, app.Ui(() => app.Control<DataGridView>("dgvUser").RowCount - 1));
+			Assert.Equal(1, app.Ui(() => ((DataSet)app["ds"]).Tables["mUsr"].Rows.Count));
 			app.Ui(() => app.Control<CheckBox>("cbDispDel").Checked = true);
-			Assert.Equal(2, app.Ui(() => app.Control<DataGridView>("dgvUser").RowCount - 1));
+			Assert.Equal(2, app.Ui(() => ((DataSet)app["ds"]).Tables["mUsr"].Rows.Count));
 		});
 	}
 
