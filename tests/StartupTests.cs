@@ -1,3 +1,4 @@
+using System.Data;
 using System.Windows.Forms;
 using Xunit;
 
@@ -14,7 +15,7 @@ public class StartupTests
 		App.Run(app =>
 		{
 			Assert.Equal(20, (int)app["intALC_SNS_LIFE_THRSH"]);
-			Assert.Equal(2, app.Ui(() => app.Control<DataGridView>("dgvUser").RowCount - 1));
+			Assert.Equal(2, app.Ui(() => ((DataSet)app["ds"]).Tables["mUsr"].Rows.Count));
 			Assert.Equal("鈴木花子", app.Ui(() => app.Control<DataGridView>("dgvUser")[1, 1].Value));
 			Assert.Equal(5, app.Ui(() => app.Control<TabControl>("tabControl1").TabCount));
 		});
