@@ -98,6 +98,22 @@ public class UserMasterTests
 	}
 
 	[Fact]
+	public void EditingReopensAfterEndingWithNoUsers()
+	{
+		dev.Reset();
+		App.Run(app =>
+		{
+			OpenTabAndEdit(app);
+			Assert.True(app.Wait(() => EditText(app) == "編集終了"));
+			EndEdit(app);
+			Assert.Equal("編集", EditText(app));
+			app.Click("btnEdit_Click");
+			Assert.True(app.Wait(() => EditText(app) == "編集終了", 10));
+			Assert.Empty(Device.Sql("SELECT * FROM mUsr"));
+		});
+	}
+
+	[Fact]
 	public void OnlyAnAdministratorCardOpensEditing()
 	{
 		dev.Reset("1,山田太郎,04A1B2C3,0,0", "2,管理者,0AAAAAAA,0,1");
