@@ -109,6 +109,10 @@ public class App
 				{
 				}
 			}
+			if (!app.Form.IsDisposed)
+			{	//測定受付ループが例外で止まっていれば、もう一度閉じる
+				app.Post(app.Form.Close);
+			}
 		});
 		th.IsBackground = true;
 		app.Form.Shown += (s, e) => th.Start();

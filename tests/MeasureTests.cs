@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
@@ -32,6 +33,32 @@ public class MeasureTests
 			Assert.Equal(new byte[] { 1, 0x3F, 8, 1 }, app.Call("get_one_blk_dat", (byte)0));
 			dev.Send("nocard");
 		});
+	}
+
+	// Log "1": ./start と同じく実行ファイルのフォルダで動かすと、測定され log/cal.log にキャリブレーションが記録される
+	[Fact]
+	public void CalibrationLogIsWrittenBesideTheProgram()
+	{
+		string set = Path.Combine(Device.Dir, "setting.cnf");
+		File.WriteAllText(set, File.ReadAllText(set).Replace("<Log>0</Log>", "<Log>1</Log>"));
+		string dir = Directory.GetCurrentDirectory(), log = Path.Combine("log", "cal.log");
+		Directory.SetCurrentDirectory(Path.Combine(Device.Dir, "../../../../bin/Debug/net48"));
+		try
+		{
+			File.Delete(log);
+			App.Run(app =>
+			{
+				dev.Send("alc 0.12");
+				app.Measure(dev, "card 04A1B2C3");
+				dev.Send("nocard");
+			});
+			Assert.Equal("検出", Device.Sql("SELECT Lvl FROM dRslt").Single()[0]);
+			Assert.Contains(File.ReadAllLines(log), l => l.EndsWith(" キャリブレーション開始 : 04A1B2C3"));
+		}
+		finally
+		{
+			Directory.SetCurrentDirectory(dir);
+		}
 	}
 
 	[Fact]
