@@ -47,6 +47,7 @@ public class Device : IDisposable
 				+ "','ﾖﾐ','総務','" + v[2] + "','" + v[3] + "','0','0','" + v[4] + "')");
 		}
 		Send("nocard");
+		Send("mute");
 	}
 
 	public static List<string[]> Sql(string sql)

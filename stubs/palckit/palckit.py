@@ -8,6 +8,7 @@
 #   alc 0.20                次の呼気のアルコール濃度のピーク（mg/L）
 #   tempfault               次の呼気を温度異常にする
 #   reset                   センサーリセット（空気清浄から）
+#   mute [41 52 ...]        指定した要求（CMD 16進）に応答しない（引数なしで解除）
 import os, select, sys, time, tty
 
 CORRECTION = 200        # 補正値（測定値 mg/L = data / 補正値 * 0.4）
@@ -16,6 +17,7 @@ RISE, HOLD, FALL = 1.0, 2.0, 3.0   # 呼気の立上り・保持・立下り（�
 
 cards = {}              # UID -> {ブロック番号: 4バイト}
 card = None             # かざしているカードの UID
+muted = set()           # 応答しない要求の CMD
 state = {"clean_until": time.time() + CLEAN_SEC, "peak": 0.0, "fault": False,
          "armed": False, "blow_start": None, "blow_peak": 0.0}
 
@@ -44,6 +46,8 @@ def answer(cmd, data):
     """要求に対する応答 (ACK/NAK, データ)、応答しない要求は None"""
     now = time.time()
     cleaning = now < state["clean_until"]
+    if cmd in muted:
+        return None
     if cmd == 0x5A:                             # センサーリセット
         reset()
         return None
@@ -98,8 +102,11 @@ def command(line):
         state["fault"] = True
     elif w[0] == "reset":
         reset()
+    elif w[0] == "mute":
+        muted.clear()
+        muted.update(int(x, 16) for x in w[1:])
     else:
-        print("? card UID [B0 B1 B2 B3] | nocard | alc MG_L | tempfault | reset", flush=True)
+        print("? card UID [B0 B1 B2 B3] | nocard | alc MG_L | tempfault | reset | mute [CMD ...]", flush=True)
         return
     print("ok", flush=True)
 
