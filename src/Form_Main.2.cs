@@ -434,7 +434,7 @@ namespace ALCSTKIT
                     for (int j = 0; j <= 13; j++)
                     {
                         this.dgvUser.CurrentCell = this.dgvUser[j, 0];
-                        Stmp = this.dgvUser.CurrentCell.Value.ToString();
+                        Stmp = this.dgvUser.CurrentCell.Value?.ToString();	//新規行のセルは null
                         if (Stmp != "" && Stmp != null)
                         {
                             is_empty = false;

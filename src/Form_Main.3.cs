@@ -63,9 +63,8 @@ namespace ALCSTKIT
 
 			if (dat_cnt != 0)
 			{
-				//ファイルダイアログを表示する
-				saveFileDialog.ShowDialog();
-				if (saveFileDialog.FileName != "")
+				//ファイルダイアログを表示する（取消は出力しない）
+				if (saveFileDialog.ShowDialog() == DialogResult.OK && saveFileDialog.FileName != "")
 				{	//拡張子が無い場合は、デフォルトの拡張子を付ける
 					if (!saveFileDialog.FileName.Contains(".csv") && !saveFileDialog.FileName.Contains(".CSV"))
 					{	saveFileDialog.FileName += ".csv";
@@ -352,7 +351,10 @@ namespace ALCSTKIT
 					//ファイル名等を更新する
 					this.dgvUser.CurrentCell = this.dgvUser["画像名", this.dgvUser.CurrentCellAddress.Y];
 					this.dgvUser.CurrentCell.Value = tmp_file;
-				    this.dgvUser.CurrentCell = this.dgvUser[this.dgvUser.CurrentCellAddress.X, this.dgvUser.CurrentCellAddress.Y + 1];
+				    if ((this.dgvUser.RowCount - 1) >= this.dgvUser.CurrentCellAddress.Y + 1)
+				    {
+					    this.dgvUser.CurrentCell = this.dgvUser[this.dgvUser.CurrentCellAddress.X, this.dgvUser.CurrentCellAddress.Y + 1];
+				    }
 				}
 			}
 			catch (System.IO.IOException)

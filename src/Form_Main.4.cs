@@ -367,6 +367,11 @@ namespace ALCSTKIT
 			psNm = read_mUsr_Nm(psId);
 
 			rd_id_blk0();
+			if (pbytIdVer == 0xFF && pbytIdMaxBlock == 0xFF && pbytIdDatWrIdx == 0xFF && pbytIdMsrMode == 0xFF)
+			{	//ブロック0 が読めない
+				MessageBox.Show("ＩＤカードが読み取れません。", "中間点呼取込", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return;
+			}
 
 			pbytIdDatCount = 0;
 			flgGPSDatOK = false;

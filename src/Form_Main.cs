@@ -114,7 +114,7 @@ namespace ALCSTKIT
 					}
 
 					//ｾﾝｻｰ昇温情報取得完了時、補正値を記録する
-					if (times < 11)	//[OK]
+					if (times < 10)	//[OK]
 					{
 						dblALC_CORCT_VAL = SERIAL.rcvdat.data[0];
 
@@ -568,7 +568,7 @@ namespace ALCSTKIT
 						}
 
 						//センサー寿命判定
-						if (((double)dblCount_R / (double)dblCount_Rcv) * 100 > intALC_SNS_LIFE_THRSH)
+						if (dblCount_Rcv == 0 || ((double)dblCount_R / (double)dblCount_Rcv) * 100 > intALC_SNS_LIFE_THRSH)	//応答なしは不合格
 						{
 							flgNg = true;
 						}
@@ -738,7 +738,7 @@ namespace ALCSTKIT
 					}
 
 					//センサー寿命判定
-					if (((double)dblCount_S / (double)dblCount_R) * 100 > intALC_SNS_LIFE_THRSH)
+					if (dblCount_R == 0 || ((double)dblCount_S / (double)dblCount_R) * 100 > intALC_SNS_LIFE_THRSH)	//応答なしは不合格
 					{
 						flgNg = true;
 						flgCalOK = false;
@@ -1091,6 +1091,11 @@ namespace ALCSTKIT
 			}
 			catch (Exception)
 			{
+				if (cn.State == System.Data.ConnectionState.Open && !cn.AutoCommit)
+				{	//開始したトランザクションを破棄し、データベースを解放する
+					new SQLiteCommand("ROLLBACK", cn).ExecuteNonQuery();
+				}
+				cn.Close();
 				MessageBox.Show("記録時にエラーが発生しました。", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 
 				ret = false;

@@ -198,10 +198,14 @@ namespace ALCSTKIT
 			dcnt -= n;
 		}
 
-		// 要求を送信し応答を待つ（ACKのデータ、NAK・応答なしはnull）
+		// 要求を送信し応答を待つ（ACKのデータ、NAK・応答なし・ポートが開けない時はnull）
 		static byte[] request(byte cmd, params byte[] data)
 		{
 			serialport_open();
+			if (!port.IsOpen)
+			{
+				return null;
+			}
 			rcv_buf_discard();
 			rp = 0;
 			wp = 0;

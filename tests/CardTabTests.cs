@@ -69,6 +69,10 @@ public class CardTabTests
 			app.WaitMessage();
 			Assert.Equal(2, File.ReadAllLines(err).Length);
 			Assert.Equal(2, Device.Sql("SELECT * FROM dRslt").Count);
+			// ブロック0 が読めないカード
+			dev.Send("mute 42");
+			app.Click("btnRdChkDat_Click");
+			Assert.Equal("ＩＤカードが読み取れません。", app.WaitMessage());
 			dev.Send("nocard");
 		});
 	}

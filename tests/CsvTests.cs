@@ -24,20 +24,27 @@ public class CsvTests
 		File.Delete(file);
 	}
 
-	// 期間を指定して [CSV出力] を押し、ファイルダイアログを閉じて結果のメッセージを返す
-	static string Export(App app, string from, string to, string fileName)
+	// 期間を指定して [CSV出力] を押し、ファイルダイアログで file を保存（save が false なら取消）して結果のメッセージを返す
+	string Export(App app, string from, string to, bool save = true)
 	{
 		app.Ui(() =>
 		{
 			app.Control<TabControl>("tabControl1").SelectedIndex = 1;
 			app.Control<DateTimePicker>("csvOutStDt").Value = DateTime.Parse(from);
 			app.Control<DateTimePicker>("csvOutEdDt").Value = DateTime.Parse(to);
-			app.Control<SaveFileDialog>("saveFileDialog").FileName = fileName;
+			app.Control<SaveFileDialog>("saveFileDialog").FileName = file;
 			return 0;
 		});
 		app.Click("btnSaveCSV_Click");
 		app.Wait(() => app.Ui(() => Application.OpenForms.Count > 1), 10);
-		app.Ui(() => { Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name != "Form_Main" && f.GetType().Name != "MessageBoxForm").ToList().ForEach(f => f.Close()); return 0; });
+		app.Ui(() =>
+		{
+			foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != app.Form && f.GetType().Name != "MessageBoxForm").ToList())
+			{
+				if (save) f.AcceptButton.PerformClick(); else f.Close();
+			}
+			return 0;
+		});
 		string msg = app.WaitMessage();
 		System.Threading.Thread.Sleep(500);		//メッセージの後でファイルが閉じられる
 		return msg;
@@ -48,7 +55,7 @@ public class CsvTests
 	{
 		App.Run(app =>
 		{
-			Assert.EndsWith("に出力しました。", Export(app, "2026/12/01", "2026/12/03", file));
+			Assert.EndsWith("に出力しました。", Export(app, "2026/12/01", "2026/12/03"));
 			string[] lines = File.ReadAllLines(file, Encoding.Default);
 			Assert.Equal(12, lines[0].Split(',').Length);
 			Assert.Equal(new[] { "2026/12/01 00:00:00", "2026/12/03 23:59:59" }, lines.Skip(1).Select(l => l.Split(',')[0]));
@@ -56,7 +63,8 @@ public class CsvTests
 			Assert.All(lines.Skip(1), l => Assert.Equal(12, l.Split(',').Length));
 
 			app.Ui(() => app.Control<CheckBox>("chkExtFormat").Checked = app.Control<CheckBox>("chkExtDat").Checked = true);
-			Export(app, "2026/12/01", "2026/12/03", file);
+			File.Delete(file);
+			Export(app, "2026/12/01", "2026/12/03");
 			lines = File.ReadAllLines(file, Encoding.Default);
 			Assert.Equal(20, lines[0].Split(',').Length);
 			Assert.Equal(new[] { "0", "9", "0" }, lines.Skip(1).Select(l => l.Split(',')[13]));
@@ -69,8 +77,9 @@ public class CsvTests
 	{
 		App.Run(app =>
 		{
-			Assert.Equal("該当するデータが存在しません。", Export(app, "2026/10/01", "2026/10/31", file));
-			Assert.Equal("キャンセルしました。", Export(app, "2026/12/01", "2026/12/03", ""));
+			Assert.Equal("該当するデータが存在しません。", Export(app, "2026/10/01", "2026/10/31"));
+			// 前回のファイル名が残ったまま取り消しても書き出さない
+			Assert.Equal("キャンセルしました。", Export(app, "2026/12/01", "2026/12/03", false));
 			Assert.False(File.Exists(file));
 		});
 	}

@@ -113,15 +113,55 @@ public class MeasureTests
 		});
 	}
 
+	// カードを離し、次のカードを待つまで待つ
+	static void TakeCard(App app, Device dev)
+	{
+		dev.Send("nocard");
+		Assert.True(app.Wait(() => app.Ui(() => app.Control<Label>("lblMsg").Text) == "ＩＤカードをかざして下さい。"));
+	}
+
+	// 温度異常、昇温状況（補正値）の応答なし
 	[Fact]
-	public void TemperatureFaultStoresNothing()
+	public void SensorFaultsStoreNothing()
 	{
 		App.Run(app =>
 		{
 			dev.Send("tempfault");
 			app.Measure(dev, "card 04A1B2C3");
+			TakeCard(app, dev);
+			dev.Send("mute 41");
+			app.Measure(dev, "card 04A1B2C3");
 			dev.Send("nocard");
 			Assert.Empty(Device.Sql("SELECT * FROM dRslt"));
+		});
+	}
+
+	// 待機中のキャリブレーションでセンサーが応答しなければ合格にしない
+	[Fact]
+	public void UnansweredCalibrationIsNotPassed()
+	{
+		App.Run(app =>
+		{
+			Assert.True(app.Wait(() => (bool)app["flgCalOK"]));
+			dev.Send("mute 52");
+			app["flgCalOK"] = false;
+			Assert.True(app.Wait(() => (bool)app["flgCalOK"] || app.Ui(() => app.Control<Label>("lblSnsStat").Text) == "_", 90));
+			Assert.False((bool)app["flgCalOK"]);
+		});
+	}
+
+	// 記録に失敗した接続がデータベースを塞いだままにしない
+	[Fact]
+	public void FailedRecordLeavesTheDatabaseWritable()
+	{
+		Device.Sql("CREATE TRIGGER t BEFORE INSERT ON dRslt BEGIN SELECT RAISE(ABORT, 'x'); END");
+		App.Run(app =>
+		{
+			dev.Send("card 04A1B2C3 01 3F 07 00");		//測定モード 0: カードへ書き込まない
+			Assert.True(app.Wait(() => app.Ui(() => Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm")), 90));
+			Device.Sql("DROP TRIGGER t");
+			Assert.Equal("記録時にエラーが発生しました。", app.WaitMessage());
+			dev.Send("nocard");
 		});
 	}
 }

@@ -38,6 +38,11 @@ public class SerialTests
 			dev.Send("nocard");
 			Assert.False(app.Ui(() => SERIAL.write_block_data(28, new byte[4])));
 		});
+		// 開けないポートでは例外でなく null・false
+		new Settings { ComNm = Device.Port + "-none" };
+		SERIAL.serialport_auto_select();
+		Assert.Null(SERIAL.read_uid());
+		Assert.False(SERIAL.write_block_data(28, new byte[4]));
 	}
 
 	[Fact]
