@@ -99,9 +99,9 @@ namespace ALCSTKIT
 							try
 							{
 								SQLiteDataReader dr = cmd.ExecuteReader();
-								string[] str_dat = new string[ALC_AIR_RFRSH_TIME];
+								string[] str_dat = new string[20];
 								while (dr.Read())
-								{	for (int i = 0; i < ALC_AIR_RFRSH_TIME; i++)
+								{	for (int i = 0; i < 20; i++)
 									{	if (dr.IsDBNull(i))
 											str_dat[i] = "";
 										else

@@ -197,7 +197,7 @@ namespace ALCSTKIT
                     wbuf[0] = (byte)(Convert.ToByte(strUtc4Dt.Substring(5, 1)) * 16 + Convert.ToByte(strUtc4Dt.Substring(6, 1)));
                     wbuf[1] = (byte)(Convert.ToByte(strUtc4Dt.Substring(8, 1)) * 16 + Convert.ToByte(strUtc4Dt.Substring(9, 1)));
                     wbuf[2] = (byte)(Convert.ToByte(strUtc4Dt.Substring(11, 1)) * 16 + Convert.ToByte(strUtc4Dt.Substring(12, 1)));
-                    wbuf[3] = (byte)(Convert.ToByte(strUtc4Dt.Substring(14, 1)) * 16 + Convert.ToByte(strUtc4Dt.Substring(RFID_RD_TIMEOUT, 1)));
+                    wbuf[3] = (byte)(Convert.ToByte(strUtc4Dt.Substring(14, 1)) * 16 + Convert.ToByte(strUtc4Dt.Substring(15, 1)));
                     flg_ret &= SERIAL.write_block_data(btAdrs++, wbuf);
 
                     wbuf[0] = 0x00;
