@@ -58,7 +58,7 @@ namespace ALCSTKIT
 			}
 			catch (Exception ex) 
 			{
-				Console.Write(ex.Message.ToString());
+				Console.Write(ex.Message);
 			}
 
 			if (dat_cnt != 0)
@@ -121,7 +121,7 @@ namespace ALCSTKIT
 							}
 							catch (Exception ex) 
 							{
-								Console.Write(ex.Message.ToString());
+								Console.Write(ex.Message);
 							}
 						}
 						else
@@ -166,7 +166,7 @@ namespace ALCSTKIT
 							}
 							catch (Exception ex) 
 							{
-								Console.Write(ex.Message.ToString());
+								Console.Write(ex.Message);
 							}
 						}
 
@@ -175,8 +175,8 @@ namespace ALCSTKIT
 					}
 					catch (Exception ex)
 					{
-						Console.Write(ex.Message.ToString());
-						MessageBox.Show(ex.Message.ToString(), "CSVファイル出力エラー",
+						Console.Write(ex.Message);
+						MessageBox.Show(ex.Message, "CSVファイル出力エラー",
 										MessageBoxButtons.OK,MessageBoxIcon.Error);
 					}
 				}

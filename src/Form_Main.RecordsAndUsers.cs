@@ -389,7 +389,7 @@ namespace ALCSTKIT
             }
             catch (Exception ex)
             {
-                Console.Write(ex.Message.ToString());
+                Console.Write(ex.Message);
             }
 
             return iret;

@@ -568,7 +568,7 @@ namespace ALCSTKIT
 						}
 
 						//センサー寿命判定
-						if (dblCount_Rcv == 0 || ((double)dblCount_R / (double)dblCount_Rcv) * 100 > intALC_SNS_LIFE_THRSH)	//応答なしは不合格
+						if (dblCount_Rcv == 0 || (dblCount_R / dblCount_Rcv) * 100 > intALC_SNS_LIFE_THRSH)	//応答なしは不合格
 						{
 							flgNg = true;
 						}
@@ -576,8 +576,8 @@ namespace ALCSTKIT
 						{
 							flgNg = false;
 						}
-						lblSnsStat.Text = (100 - dblCount_R) + "/" + dblCount_Rcv + " (" + dblCount_R_Total + ")";
-						progBarNoudo.Value = ALC_SNS_LIFE_CHK_CNT - (int)((double)dblCount_R / (double)dblCount_Rcv * (double)(100));
+						lblSnsStat.Text = (ALC_SNS_LIFE_CHK_CNT - dblCount_R) + "/" + dblCount_Rcv + " (" + dblCount_R_Total + ")";
+						progBarNoudo.Value = ALC_SNS_LIFE_CHK_CNT - (int)(dblCount_R / dblCount_Rcv * 100);
 						if(progBarNoudo.Value <= 10)
 						{
 							progBarNoudo.Value = 10;
@@ -738,7 +738,7 @@ namespace ALCSTKIT
 					}
 
 					//センサー寿命判定
-					if (dblCount_R == 0 || ((double)dblCount_S / (double)dblCount_R) * 100 > intALC_SNS_LIFE_THRSH)	//応答なしは不合格
+					if (dblCount_R == 0 || (dblCount_S / dblCount_R) * 100 > intALC_SNS_LIFE_THRSH)	//応答なしは不合格
 					{
 						flgNg = true;
 						flgCalOK = false;
@@ -812,7 +812,7 @@ namespace ALCSTKIT
 						{
 							if (SERIAL.rcvdat.data[0] >= 0)
 							{
-								dblRsltVal[cnt_samp] = ((double)SERIAL.rcvdat.data[0] / dblALC_CORCT_VAL) * 0.4;
+								dblRsltVal[cnt_samp] = (SERIAL.rcvdat.data[0] / dblALC_CORCT_VAL) * 0.4;
 							}
 							else
 							{
@@ -837,7 +837,7 @@ namespace ALCSTKIT
 
 					if (dblRsltVal[cnt_samp] < 0.05)
 					{
-						chartResult.Series["Series1"].Points.AddY(dblRsltVal[cnt_samp] *(double)0.1);
+						chartResult.Series["Series1"].Points.AddY(dblRsltVal[cnt_samp] * 0.1);
 					}
 					else
 					{
@@ -1016,7 +1016,7 @@ namespace ALCSTKIT
 			}
 			catch (Exception s)
 			{
-				System.Console.Write(s.Message.ToString());
+				System.Console.Write(s.Message);
 			}
 
 			//初期データ表示時、アクティブ位置を最上段に移動する
