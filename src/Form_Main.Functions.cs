@@ -234,9 +234,7 @@ namespace ALCSTKIT
 		}	
 		// ポートまたはタイマー正常の確認
 		private bool isAliveSerialPort()
-		{	bool boIsAlive;
-			boIsAlive = (SERIAL.pbo_serialport_dead == false ? true : false);
-			return boIsAlive;
+		{	return !SERIAL.pbo_serialport_dead;
 		}
 		//応答なしフラグクリア
 		private void resetAliveSerialPort()
@@ -267,8 +265,7 @@ namespace ALCSTKIT
 			{	//接続端末選択の初期値をセットする
 				cmbSelPort.Items.Add(port);
 			}
-			int aIndex = cmbSelPort.FindString(appConfig.ComNm);
-			cmbSelPort.SelectedIndex = aIndex;
+			cmbSelPort.SelectedIndex = cmbSelPort.FindString(appConfig.ComNm);
 		}
 
 		private void cmbSelPort_SelectedIndexChanged(object sender, EventArgs e)

@@ -363,14 +363,11 @@ namespace ALCSTKIT
         private int chkAuthUsrCount()
         {
             int iret = 0;
-            string putDtStDt = csvOutStDt.Text;
-            string putDtEdDt = csvOutEdDt.Text;
-            string loadFile;
             SQLiteConnection con = new SQLiteConnection(gDbPass);
 
-            loadFile = "SELECT count(*)" + " FROM mUsr where flgAuth = '1'";
+            string sql = "SELECT count(*) FROM mUsr where flgAuth = '1'";
 
-            SQLiteCommand cmd = new SQLiteCommand(loadFile, con);
+            SQLiteCommand cmd = new SQLiteCommand(sql, con);
             con.Open();
             try
             {
@@ -401,10 +398,8 @@ namespace ALCSTKIT
         /// <returns>[OK]or[Cancel]</returns>
         private DialogResult dispChkMsg(string msgtyp, string msg)
         {
-            DialogResult dlgRet = MessageBox.Show(msg, msgtyp,         
+            return MessageBox.Show(msg, msgtyp,
                 MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
-
-            return dlgRet;
         }
         #endregion
 
