@@ -6,7 +6,7 @@ namespace ALCSTKIT
 
         static string _comnm;
         static string _tepra_width;
-        static string _msg_rsle_005;
+        static string _msg_rslt_005;
         static string _office_cd;
         static string _cnct_inet;
         static string _http_addr;
@@ -15,7 +15,7 @@ namespace ALCSTKIT
         static string _ftp_pw;
         static string _ftp_dat_fn;
         static string _ftp_log_fn;
-        static string _download_log;
+        static string _enable_ftp_log;
         static string _bg_cal_duration;
         static string _log;
         static string _alcsnsthrshloose;
@@ -36,8 +36,8 @@ namespace ALCSTKIT
         }
         public string MsgRslt005
         {
-            get { return _msg_rsle_005; }
-            set { _msg_rsle_005 = value; }
+            get { return _msg_rslt_005; }
+            set { _msg_rslt_005 = value; }
         }
         public string OfficeCd
         {
@@ -76,8 +76,8 @@ namespace ALCSTKIT
         }
         public string EnableFtpLog
         {
-            get { return _download_log; }
-            set { _download_log = value; }
+            get { return _enable_ftp_log; }
+            set { _enable_ftp_log = value; }
         }
         public string FtpLogFn
         {
